@@ -17,43 +17,73 @@ namespace Intel.GALDETRO.Services.PlatformControl
         public override void ReleaseReset()
         {
             gpioPinInterface.Lock();
-            gpioPinInterface.setPinDirection(pin6PortA, false);
-            gpioPinInterface.Unlock();
+            try
+            {
+                gpioPinInterface.setPinDirection(pin6PortA, false);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
         }
 
         /// Releases the power pin High.
         public override void ReleasePower()
         {
             gpioPinInterface.Lock();
-            gpioPinInterface.setPinDirection(pin3PortB, false);
-            gpioPinInterface.Unlock();
+            try
+            {
+                gpioPinInterface.setPinDirection(pin3PortB, false);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
         }
 
         /// Pushes the power pin Low.
         public override void PushPower()
         {
             gpioPinInterface.Lock();
-            gpioPinInterface.setPinDirection(pin3PortB, true);
-            gpioPinInterface.Unlock();
+            try
+            {
+                gpioPinInterface.setPinDirection(pin3PortB, true);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
         }
 
         /// Pushes the reset pin Low.
         public override void PushReset()
         {
             gpioPinInterface.Lock();
-            gpioPinInterface.setPinDirection(pin6PortA, true);
-            gpioPinInterface.Unlock();
+            try
+            {
+                gpioPinInterface.setPinDirection(pin6PortA, true);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
         }
 
         /// Clears the CMOS by pushing the CMOS pin low for 3 seconds.
         public override void ClearCMOS()
         {
             gpioPinInterface.Lock();
-            gpioPinInterface.setPinDirection(pin7PortA, true);
-            // The lock is held through the sleep, so other pin operations wait the full 3 seconds.
-            Thread.Sleep(3000);
-            gpioPinInterface.setPinDirection(pin7PortA, false);
-            gpioPinInterface.Unlock();
+            try
+            {
+                gpioPinInterface.setPinDirection(pin7PortA, true);
+                // The lock is held through the sleep, so other pin operations wait the full 3 seconds.
+                Thread.Sleep(3000);
+                gpioPinInterface.setPinDirection(pin7PortA, false);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
         }
 
         /// Clears the CMOS by pushing the CMOS pin low for msDuration.
@@ -61,10 +91,16 @@ namespace Intel.GALDETRO.Services.PlatformControl
         public override void ClearCMOS(int msDuration)
         {
             gpioPinInterface.Lock();
-            gpioPinInterface.setPinDirection(pin7PortA, true);
-            Thread.Sleep(msDuration);
-            gpioPinInterface.setPinDirection(pin7PortA, false);
-            gpioPinInterface.Unlock();
+            try
+            {
+                gpioPinInterface.setPinDirection(pin7PortA, true);
+                Thread.Sleep(msDuration);
+                gpioPinInterface.setPinDirection(pin7PortA, false);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
         }
 
         /// Pushes the power pin Low for time specified.
@@ -72,12 +108,18 @@ namespace Intel.GALDETRO.Services.PlatformControl
         public override void PulsePower(int msDuration)
         {
             gpioPinInterface.Lock();
-            gpioPinInterface.setPinDirection(pin3PortB, true);
-            // The lock stays held for msDuration, so other pin calls cannot interleave with the
-            // pulse.
-            Thread.Sleep(msDuration);
-            gpioPinInterface.setPinDirection(pin3PortB, false);
-            gpioPinInterface.Unlock();
+            try
+            {
+                gpioPinInterface.setPinDirection(pin3PortB, true);
+                // The lock stays held for msDuration, so other pin calls cannot interleave with the
+                // pulse.
+                Thread.Sleep(msDuration);
+                gpioPinInterface.setPinDirection(pin3PortB, false);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
         }
 
         /// <summary>
@@ -92,12 +134,18 @@ namespace Intel.GALDETRO.Services.PlatformControl
             pin0PortC = platformObject.GpioPorts[2].Gpios[0];
             gpioPortInterface = GpioPortInterfaceControl.GetThumbKingFtdiDeviceInterface(platformObject.GpioPorts[2], serialNumber);
             gpioPortInterface.Lock();
-            // Both arguments are the one-bit mask for this pin: GpioNumber 3 gives 1 << 3 = 0x8,
-            // and every other bit stays zero.
-            gpioPortInterface.GPIOSetMode((uint)(1 << pin0PortC.GpioNumber), (uint)(1 << pin0PortC.GpioNumber));
-            // The extra pin is driven low right after its mode is set.
-            gpioPortInterface.GPIOClearPins((uint)(1 << pin0PortC.GpioNumber));
-            gpioPortInterface.Unlock();
+            try
+            {
+                // Both arguments are the one-bit mask for this pin: GpioNumber 3 gives 1 << 3 = 0x8,
+                // and every other bit stays zero.
+                gpioPortInterface.GPIOSetMode((uint)(1 << pin0PortC.GpioNumber), (uint)(1 << pin0PortC.GpioNumber));
+                // The extra pin is driven low right after its mode is set.
+                gpioPortInterface.GPIOClearPins((uint)(1 << pin0PortC.GpioNumber));
+            }
+            finally
+            {
+                gpioPortInterface.Unlock();
+            }
         }
 
         /// <summary>

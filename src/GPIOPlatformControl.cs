@@ -32,9 +32,10 @@ namespace Intel.GALDETRO.Services.PlatformControl
 
         #region Thread Definition storage
         /// <summary>
-        /// Volatile so the polling thread sees RequestStop's write without caching the flag.
+        /// Volatile so the polling threads see RequestStop's write without caching the count. Each
+        /// thread runs while the count is still the one it started under.
         /// </summary>
-        volatile bool _shouldStop = false;
+        volatile int _stopRequests = 0;
         int freqInMsAsync = 0;
         /// <summary>
         /// Starts false, so a first poll that reads the LED on raises OnFrontPanelStatusChanged,
@@ -62,20 +63,19 @@ namespace Intel.GALDETRO.Services.PlatformControl
         /// <param name="freqInMs">Thread Delay in milliseconds</param>
         public void GetFrontPanelStatusAsync(int freqInMs)
         {
-            // Clear the stop flag first, or a loop started after RequestStop would exit at once.
-            _shouldStop = false;
+            int stopRequestsAtStart = _stopRequests;
             freqInMsAsync = freqInMs;
-            // A new thread is started on every call, and RequestStop ends all of them because they
-            // share one flag.
-            System.Threading.Thread _thread = new System.Threading.Thread(GetFrontPanelStatusAsyncThread);
+            // A new thread is started on every call, and RequestStop ends all that started before it,
+            // while a thread started after it runs on.
+            System.Threading.Thread _thread = new System.Threading.Thread(() => GetFrontPanelStatusAsyncThread(stopRequestsAtStart));
             _thread.Start();
         }
 
-        private void GetFrontPanelStatusAsyncThread()
+        private void GetFrontPanelStatusAsyncThread(int stopRequestsAtStart)
        {
-            // The stop flag is checked only between polls, so stopping can take up to one full
+            // The stop count is checked only between polls, so stopping can take up to one full
             // sleep period.
-            while (!_shouldStop)
+            while (_stopRequests == stopRequestsAtStart)
             {
                 bool front_panel_status = GetFrontPanelStatus();
                 NotifyFrontPanelStatusChange(front_panel_status);
@@ -99,7 +99,7 @@ namespace Intel.GALDETRO.Services.PlatformControl
 
         public void RequestStop()
         {
-            _shouldStop = true;
+            _stopRequests++;
         }
 
         /// <summary>
@@ -147,6 +147,8 @@ namespace Intel.GALDETRO.Services.PlatformControl
         /// </summary>
         public virtual void Close()
         {
+            // Polling stops with the interface that it reads.
+            RequestStop();
             if (gpioPinInterface != null)
             {
                 // A new delegate over the same method and target compares equal, so this removes
@@ -164,8 +166,14 @@ namespace Intel.GALDETRO.Services.PlatformControl
         public virtual void PushReset()
         {            
             gpioPinInterface.Lock();
-            gpioPinInterface.setPinDirection(pin6PortA, true);
-            gpioPinInterface.Unlock();            
+            try
+            {
+                gpioPinInterface.setPinDirection(pin6PortA, true);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
         }
 
         /// <summary>
@@ -174,8 +182,14 @@ namespace Intel.GALDETRO.Services.PlatformControl
         public virtual void ReleaseReset()
         {            
             gpioPinInterface.Lock();
-            gpioPinInterface.setPinDirection(pin6PortA, false);
-            gpioPinInterface.Unlock();            
+            try
+            {
+                gpioPinInterface.setPinDirection(pin6PortA, false);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
         }
 
         /// <summary>
@@ -184,8 +198,14 @@ namespace Intel.GALDETRO.Services.PlatformControl
         public virtual void PushPower()
         {            
             gpioPinInterface.Lock();
-            gpioPinInterface.setPinDirection(pin3PortB, true);
-            gpioPinInterface.Unlock();            
+            try
+            {
+                gpioPinInterface.setPinDirection(pin3PortB, true);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
         }
 
         /// <summary>
@@ -194,8 +214,14 @@ namespace Intel.GALDETRO.Services.PlatformControl
         public virtual void ReleasePower()
         {            
             gpioPinInterface.Lock();
-            gpioPinInterface.setPinDirection(pin3PortB, false);
-            gpioPinInterface.Unlock();            
+            try
+            {
+                gpioPinInterface.setPinDirection(pin3PortB, false);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
         }
 
         /// <summary>
@@ -251,12 +277,18 @@ namespace Intel.GALDETRO.Services.PlatformControl
         {
             // Keep the pin in high state
             gpioPinInterface.Lock();
-            gpioPinInterface.setPinDirection(pin7PortA,true);
-            // The lock is held for the whole 3 second press, so every other pin action waits until
-            // it ends.
-            System.Threading.Thread.Sleep(3000);
-            gpioPinInterface.setPinDirection(pin7PortA, false);
-            gpioPinInterface.Unlock();            
+            try
+            {
+                gpioPinInterface.setPinDirection(pin7PortA,true);
+                // The lock is held for the whole 3 second press, so every other pin action waits until
+                // it ends.
+                System.Threading.Thread.Sleep(3000);
+                gpioPinInterface.setPinDirection(pin7PortA, false);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
                         
         }
          /// <summary>
@@ -266,12 +298,18 @@ namespace Intel.GALDETRO.Services.PlatformControl
         {
             // Keep the pin in high state
             gpioPinInterface.Lock();
-            // The lock is held for the whole press, so other actions block for msDuration
-            // milliseconds.
-            gpioPinInterface.setPinDirection(pin7PortA, true);
-            System.Threading.Thread.Sleep(msDuration);
-            gpioPinInterface.setPinDirection(pin7PortA, false);
-            gpioPinInterface.Unlock();
+            try
+            {
+                // The lock is held for the whole press, so other actions block for msDuration
+                // milliseconds.
+                gpioPinInterface.setPinDirection(pin7PortA, true);
+                System.Threading.Thread.Sleep(msDuration);
+                gpioPinInterface.setPinDirection(pin7PortA, false);
+            }
+            finally
+            {
+                gpioPinInterface.Unlock();
+            }
                         
         }
         #endregion

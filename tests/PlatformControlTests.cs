@@ -132,14 +132,22 @@ namespace Intel.GALDETRO.Tests
         public void PollingRaisesCompletedEveryPollAndChangedOnlyOnAChange()
         {
             List<bool> changes = new List<bool>();
+            HashSet<int> pollers = new HashSet<int>();
             int completed = 0;
             control.OnFrontPanelStatusChanged += (s, e) => { lock (changes) changes.Add(((PlatformControlEventArgs)e).Status); };
-            control.OnFrontPanelStatusCompleted += (s, e) => Interlocked.Increment(ref completed);
+            control.OnFrontPanelStatusCompleted += (s, e) => { Interlocked.Increment(ref completed); lock (pollers) pollers.Add(Environment.CurrentManagedThreadId); };
             board.Drive("B", 5, false);
             control.GetFrontPanelStatusAsync(20);
             Assert.True(SpinWait.SpinUntil(() => completed >= 5, 5000));
             board.Drive("B", 5, true);
             Assert.True(SpinWait.SpinUntil(() => completed >= 10, 5000));
+            // Polling started again within one period leaves only the new thread running.
+            control.RequestStop();
+            control.GetFrontPanelStatusAsync(20);
+            Thread.Sleep(100);
+            lock (pollers) pollers.Clear();
+            Thread.Sleep(200);
+            lock (pollers) Assert.Single(pollers);
             control.RequestStop();
             Thread.Sleep(100);
             int stopped = completed;
