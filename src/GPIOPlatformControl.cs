@@ -67,8 +67,7 @@ namespace Intel.GALDETRO.Services.PlatformControl
             freqInMsAsync = freqInMs;
             // A new thread is started on every call, and RequestStop ends all that started before it,
             // while a thread started after it runs on.
-            System.Threading.Thread _thread = new System.Threading.Thread(() => GetFrontPanelStatusAsyncThread(stopRequestsAtStart));
-            _thread.Start();
+            new System.Threading.Thread(() => GetFrontPanelStatusAsyncThread(stopRequestsAtStart)).Start();
         }
 
         private void GetFrontPanelStatusAsyncThread(int stopRequestsAtStart)
@@ -77,8 +76,7 @@ namespace Intel.GALDETRO.Services.PlatformControl
             // sleep period.
             while (_stopRequests == stopRequestsAtStart)
             {
-                bool front_panel_status = GetFrontPanelStatus();
-                NotifyFrontPanelStatusChange(front_panel_status);
+                NotifyFrontPanelStatusChange(GetFrontPanelStatus());
                 System.Threading.Thread.Sleep(freqInMsAsync);
             }
         }
