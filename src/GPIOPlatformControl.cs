@@ -242,15 +242,9 @@ namespace Intel.GALDETRO.Services.PlatformControl
         {
             try
             {
-                bool statusLedOn = false;
                 gpioPinInterface.Lock();
-                GpioPin gpioPin = gpioPinInterface.ReadPin(pin5PortB);
                 // The LED is read as on when the pin is low.
-                if (gpioPin.GpioCurrentState == GpioPinStates.Low)
-                {
-                    statusLedOn = true;
-                }
-                return statusLedOn;                                      
+                return gpioPinInterface.ReadPin(pin5PortB).GpioCurrentState == GpioPinStates.Low;
             }
             catch (Exception ex)
             {
