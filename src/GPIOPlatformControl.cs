@@ -101,7 +101,7 @@ namespace Intel.GALDETRO.Services.PlatformControl
         }
 
         /// <summary>
-        /// Open th Interface
+        /// Open the Interface
         /// </summary>
         public virtual void Open()
         {
